@@ -17,13 +17,11 @@ namespace GridFS_ReadAsync_NotImplementedException {
 
         public async Task<ObjectId> Store(Stream stream) {
             var filename = Path.GetRandomFileName();
-            var id = await _bucket.UploadFromStreamAsync(filename, stream);
-            return id;
+            return await _bucket.UploadFromStreamAsync(filename, stream);
         }
 
         public async Task<Stream> Get(ObjectId id) {
-            var download = await _bucket.OpenDownloadStreamAsync(id);
-            return download;
+            return await _bucket.OpenDownloadStreamAsync(id);
         }
 
     }
